@@ -208,7 +208,7 @@ namespace DelverLoader
                     var values = str.Split('=');
                     if (values.Length != 2) { return false; }
 
-                    var key1 = values[0];
+                    var key1 = values[0].Trim();
                     if (string.IsNullOrEmpty(key1)) { return false; }
                     list.Add(key1);
                 }

@@ -170,7 +170,7 @@ namespace DelverLoader
         {
             // Uses the cached result for formula cells and the raw value otherwise; the result is
             // always trimmed.
-            return (ws.Cell(rr, cc).ValueCached ?? ws.Cell(rr, cc).Value.ToString()).Trim();
+            return (ws.Cell(rr, cc).CachedValue?.ToString() ?? ws.Cell(rr, cc).Value.ToString()).Trim();
         }
 
         public static string TrimValue(this string st)

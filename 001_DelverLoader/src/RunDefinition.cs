@@ -40,8 +40,8 @@ namespace DelverLoader
 
             Skip = rd.Skip;
 
-            // Builds the additional assumption dictionary; a name repeated in asm_add throws on
-            // Add.
+            // Builds the additional assumption dictionary; a name repeated in asm_add has already
+            // been rejected by LoadedRunDefinition.Validate.
             Initialize();
         }
 

@@ -23,7 +23,7 @@ namespace Delver.Tests
         [Fact]
         public void HeaderChecks()
         {
-            var runHeader = RunFolder.RunHeader.Where(c => c != "sh_la").Concat(new[] { "foo", "model" }).ToArray<object>();
+            var runHeader = RunFolder.RunHeader.Where(c => c != "sh_la").Concat(new[] { "foo", "model", "qux" }).ToArray<object>();
             var f = RunFolder.Standard()
                 .Text("dup.txt", "id\tid", "0\t1")
                 .Book("run.xlsx",
@@ -34,7 +34,7 @@ namespace Delver.Tests
             var book = f.PathOf("run.xlsx");
 
             AssertMessage(Assert.Throws<DelverLoaderException>(() => LoaderRunDefinition.Load(book, "run")),
-                "L0400", "L1060", "想定外の列が存在します [foo]", "必要な列が存在しません [sh_la]", "列の重複が存在します [model]");
+                "L0400", "L1060", "想定外の列が存在します [foo, qux]", "必要な列が存在しません [sh_la]", "列の重複が存在します [model]");
             AssertMessage(Assert.Throws<DelverLoaderException>(() => LoaderOutputDefinition.Load(book, "output")),
                 "L0300", "L1050", "想定外の列が存在します [bar]", "列の重複が存在します [name]");
             AssertMessage(Assert.Throws<DelverLoaderException>(() => LoaderRunSettings.Load(book, "settings")),

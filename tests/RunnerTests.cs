@@ -31,7 +31,7 @@ namespace Delver.Tests
             Assert.Equal(new[] { "r-inforce.txt", "r-plain.txt" }, f.ResultFiles());
             Assert.Equal(new[] { "id\tamount\tSKIP", "0\t100\tFALSE", "1\t200\tfalse" }, f.Result("r-inforce.txt"));
             var plain = f.Result("r-plain.txt");
-            Assert.Equal("inforce\tscenario\tshock\tmodule\tvariable", plain[0]);
+            Assert.Equal("inforce\tscenario\tshock\tmodule\tvariable\tvalue", plain[0]);
             Assert.Equal("0\t0\t0\to\tvalue\t51", plain[1]);
             Assert.Equal(new[] { "51", "53", "27", "29", "101", "103", "52", "54" }, Values(plain, "value"));
             Assert.Equal("52\t104", Values(plain, "arr")[6]);

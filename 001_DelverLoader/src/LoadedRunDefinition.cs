@@ -153,8 +153,7 @@ namespace DelverLoader
                 errors.Add(e);
             }
 
-            // The inforce file must be named and end in .xlsx, .xlsm or .txt; the extension check
-            // is case-sensitive.
+            // The inforce file must be named and end in .xlsx, .xlsm or .txt, in either case.
             bool IsInfFileValid()
             {
                 // TXT または エクセル
@@ -163,7 +162,7 @@ namespace DelverLoader
                     return false;
                 }
 
-                string fileName = Path.GetExtension(LoadedValueConverter.ToStr(dic, InforceFileColumn, false, null));
+                string fileName = Path.GetExtension(LoadedValueConverter.ToStr(dic, InforceFileColumn, false, null)).ToLowerInvariant();
 
                 if (new[] { ".xlsx", ".xlsm", ".txt" }.Contains(fileName) == false)
                 {

@@ -18,7 +18,7 @@ namespace DelverLoader
 
             try
             {
-                var ext = Path.GetExtension(filepath);
+                var ext = Path.GetExtension(filepath).ToLowerInvariant();
                 if (ext == ".xlsx" || ext == ".xlsm")
                 {
                     return LoadSheet(filepath, sheetname);

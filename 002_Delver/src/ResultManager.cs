@@ -60,7 +60,8 @@ namespace Delver
                 "scenario",
                 "shock",
                 "module",
-                "variable"
+                "variable",
+                "value"
             };
             sb.AppendLine(Util.TabSep(headerArray));
             for (int i = 0; i < results.Count; i++)

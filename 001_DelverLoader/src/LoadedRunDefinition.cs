@@ -162,9 +162,9 @@ namespace DelverLoader
                     return false;
                 }
 
-                string fileName = Path.GetExtension(LoadedValueConverter.ToStr(dic, InforceFileColumn, false, null)).ToLowerInvariant();
+                string extension = Path.GetExtension(LoadedValueConverter.ToStr(dic, InforceFileColumn, false, null)).ToLowerInvariant();
 
-                if (new[] { ".xlsx", ".xlsm", ".txt" }.Contains(fileName) == false)
+                if (new[] { ".xlsx", ".xlsm", ".txt" }.Contains(extension) == false)
                 {
                     return false;
                 }

@@ -164,7 +164,7 @@ namespace DelverLoader
         }
     }
 
-    static class LoaderUtilExtention
+    static class LoaderUtilExtension
     {
         public static string CellValue(this IXLWorksheet ws, int rr, int cc)
         {

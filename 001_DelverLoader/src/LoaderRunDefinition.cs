@@ -40,14 +40,14 @@ namespace DelverLoader
             {
                 // Invalid rows are skipped while building but collected, so the method throws if
                 // any row failed.
-                var cerrs = LoadedRunDefinition.Validate(dicList[i], i);
-                if (cerrs.Count == 0)
+                var rowErrors = LoadedRunDefinition.Validate(dicList[i], i);
+                if (rowErrors.Count == 0)
                 {
                     ret.Add(LoadedRunDefinition.Create(dicList[i]));
                 }
                 else
                 {
-                    errors.AddRange(cerrs);
+                    errors.AddRange(rowErrors);
                 }
             }
             if (errors.Count > 0)

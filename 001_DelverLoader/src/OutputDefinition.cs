@@ -19,14 +19,14 @@ namespace DelverLoader
         /// </summary>
         public static Dictionary<string, OutputDefinition> CreateDict(Dictionary<string, LoadedOutputDefinition> odDict)
         {
-            var od_infoDict = new Dictionary<string, OutputDefinition>();
+            var odInfoDict = new Dictionary<string, OutputDefinition>();
 
             foreach (var item in odDict)
             {
-                od_infoDict.Add(item.Key, new OutputDefinition(item.Value));
+                odInfoDict.Add(item.Key, new OutputDefinition(item.Value));
             }
 
-            return od_infoDict;
+            return odInfoDict;
         }
 
         #endregion

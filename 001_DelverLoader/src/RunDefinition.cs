@@ -118,10 +118,10 @@ namespace DelverLoader
             // インフォースケース数が正しいか
             if (InforceCount <= 0)
             {
-                string a = _inforceStart == null ? string.Empty : _inforceStart.ToString();
-                string b = _inforceLast == null ? string.Empty : _inforceLast.ToString();
+                string inforceStart = _inforceStart == null ? string.Empty : _inforceStart.ToString();
+                string inforceLast = _inforceLast == null ? string.Empty : _inforceLast.ToString();
 
-                errors.Add($"ランの対象となるインフォースがありません (インフォース件数:{InputInforceCount} - inf_st:{a} inf_la:{b})");
+                errors.Add($"ランの対象となるインフォースがありません (インフォース件数:{InputInforceCount} - inf_st:{inforceStart} inf_la:{inforceLast})");
             }
 
             if (errors.Count > 0)

@@ -81,8 +81,8 @@ namespace Delver
                 Record record = ret.Records[i];
                 // Every record is written, vector records included; only the pivot layouts filter
                 // down to scalar records.
-                var valva = string.Format("{0}\t{1}\t{2}", record.ModuleName, record.Name, record.ValueToString());
-                sb.AppendLine(string.Format("{0}\t{1}\t{2}\t{3}", ret.InforceID, ret.ScenarioID, ret.ShockID, valva));
+                var recordText = string.Format("{0}\t{1}\t{2}", record.ModuleName, record.Name, record.ValueToString());
+                sb.AppendLine(string.Format("{0}\t{1}\t{2}\t{3}", ret.InforceID, ret.ScenarioID, ret.ShockID, recordText));
             }
 
             return sb.ToString();
@@ -118,13 +118,13 @@ namespace Delver
             for (int i = 0; i < results.Count; i++)
             {
                 var ret = results[i];
-                var valvaPortion = ret.Records.Where(r => r.IsScalar).Select(r => r.ValueToString());
+                var valuePortion = ret.Records.Where(r => r.IsScalar).Select(r => r.ValueToString());
                 sb.AppendLine(
                     string.Format("{0}\t{1}\t{2}\t{3}",
                     ret.InforceID,
                     ret.ScenarioID,
                     ret.ShockID,
-                    Util.TabSep(valvaPortion)
+                    Util.TabSep(valuePortion)
                     ));
             }
             return sb.ToString();

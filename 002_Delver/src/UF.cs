@@ -416,8 +416,8 @@ namespace Delver
 
             // First row of the companion matrix. Dividing by ary2[0] makes the polynomial monic,
             // and ary2[0] is non-zero because of the trimming.
-            var unmoduledRow = Enumerable.Range(1, cfCount - 1).Select(i => { return -ary2[i] / ary2[0]; }).ToArray();
-            var associatedMatrix = new double[cfCount - 1, cfCount - 1];
+            var companionFirstRow = Enumerable.Range(1, cfCount - 1).Select(i => { return -ary2[i] / ary2[0]; }).ToArray();
+            var companionMatrix = new double[cfCount - 1, cfCount - 1];
 
             for (int i = 0; i < cfCount - 1; i++)
             {
@@ -425,13 +425,13 @@ namespace Delver
                 {
                     // The sub-diagonal ones complete the companion matrix, so its eigenvalues are
                     // the roots x of the NPV polynomial.
-                    if (i == 0) { associatedMatrix[i, j] = unmoduledRow[j]; }
-                    else if (i == j + 1) { associatedMatrix[i, j] = 1; }
-                    else { associatedMatrix[i, j] = 0; }
+                    if (i == 0) { companionMatrix[i, j] = companionFirstRow[j]; }
+                    else if (i == j + 1) { companionMatrix[i, j] = 1; }
+                    else { companionMatrix[i, j] = 0; }
                 }
             }
 
-            var eigenDec = DenseMatrix.OfArray(associatedMatrix).Evd();
+            var eigenDec = DenseMatrix.OfArray(companionMatrix).Evd();
             // Only real non-negative roots are kept, and each is turned into a rate with r = 1 / x
             // - 1. For example, [-100, 110] gives x = 100 / 110, so r = 0.1.
             var values = eigenDec.EigenValues.ToList().Where(a => a.IsRealNonNegative()).Select(a => a.Real).Select(a => 1 / a - 1).ToList();

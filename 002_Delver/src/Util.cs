@@ -39,7 +39,7 @@ namespace Delver {
         }
 
         /// <summary>
-        /// アセンブリのパスを返す
+        /// アサンプションのパスを返す
         /// </summary>
         /// <param name="paths">相対パス（複数）</param>
         /// <returns>絶対パス（複数）</returns>

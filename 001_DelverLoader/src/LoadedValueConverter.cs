@@ -48,7 +48,7 @@ namespace DelverLoader
         public static bool AssertToStr(Dictionary<string, string> dic, string key, bool allowNull)
         {
             // Non-short-circuit OR, so with allowNull true any value passes, even an empty one.
-            return !LoadedValueConverter.IsNullValue(LoadedValueConverter.GetValue(dic, key)) | allowNull;
+            return !IsNullValue(GetValue(dic, key)) | allowNull;
         }
 
         /// <summary>
@@ -102,11 +102,10 @@ namespace DelverLoader
             string value = GetValue(dic, key);
             if (IsNullValue(value))
             {
-                return allowNull ? true : false;
+                return allowNull;
             }
             else
             {
-                int _;
                 return int.TryParse(value, out _);
             }
         }
@@ -157,7 +156,7 @@ namespace DelverLoader
             var value = GetValue(dic, key);
             if (IsNullValue(value))
             {
-                return allowNull ? true : false;
+                return allowNull;
             }
             else
             {

@@ -13,7 +13,7 @@ namespace DelverLoader
         public int RunID;
         public bool IsCI;
         public string RunDirectory => Path.GetDirectoryName(RunFilePath);
-        public bool IsRunIDDesignated => RunID == -1 ? false : true;
+        public bool IsRunIDDesignated => RunID != UtilRunID.Default;
 
         public string RunSettingsSheetName = "settings";
         public string RunOutputSheetName = "output";

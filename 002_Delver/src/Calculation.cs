@@ -231,8 +231,7 @@ namespace Delver
         /// <returns>指定した配列の要素を返す</returns>
         protected string D__Asm__Str(string name, int index)
         {
-            var aValue = this.D__Asm__Value(name, index);
-            return aValue;
+            return this.D__Asm__Value(name, index);
         }
 
         /// <summary>
@@ -286,8 +285,7 @@ namespace Delver
         /// <returns>指定した配列の要素を返す</returns>
         protected string D__Asm__Str2d(string name, int index, int index2)
         {
-            var aValue = this.D__Asm__Value2d(name, index, index2);
-            return aValue;
+            return this.D__Asm__Value2d(name, index, index2);
         }
 
         /// <summary>
@@ -341,8 +339,7 @@ namespace Delver
         /// <returns>Inforceの値を文字列型で返す</returns>
         protected string D__Inf__Str(string name)
         {
-            var aValue = this.D__Inforce.GetValue(name);
-            return aValue;
+            return this.D__Inforce.GetValue(name);
         }
 
         /// <summary>
@@ -434,8 +431,7 @@ namespace Delver
         /// <returns>指定した配列の要素を返す</returns>
         protected string D__Fac__Str(string outputName, string moduleName, string variableName, int scenarioID, int shockID, int index)
         {
-            var aValue = this.D__Fac__Value(outputName, moduleName, variableName, scenarioID, shockID, index);
-            return aValue;
+            return this.D__Fac__Value(outputName, moduleName, variableName, scenarioID, shockID, index);
         }
 
         /// <summary>

@@ -103,10 +103,9 @@ namespace Delver
             }
 
             // 初めに見出し行を作る
-            int ihead = 0;
             // Column names come from the first result only, so every result must have the same
             // scalar records in the same order, or values shift under the wrong headers.
-            var headerPortion = results[ihead].Records.Where(r => r.IsScalar).Select(r => r.Name);
+            var headerPortion = results[0].Records.Where(r => r.IsScalar).Select(r => r.Name);
             sb.AppendLine(
                 string.Format("{0}\t{1}\t{2}\t{3}",
                 "inforce",

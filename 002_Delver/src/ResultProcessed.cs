@@ -45,8 +45,7 @@ namespace Delver
 			var key = InforceResultKey(outputName, moduleName, variableName, scenarioID, shockID);
 			if (!_recordDictionary.ContainsKey(key))
 			{
-				var error = ErrorBuilder.ErrorFactorKeyNotFound(outputName, moduleName, variableName, scenarioID, shockID);
-				throw error;
+				throw ErrorBuilder.ErrorFactorKeyNotFound(outputName, moduleName, variableName, scenarioID, shockID);
 			}
 			return _recordDictionary[key];
 		}

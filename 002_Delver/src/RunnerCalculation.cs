@@ -69,7 +69,7 @@ namespace Delver
 
 			//プロセッサ数
 			var isMultiThread = _runSettings.MultiThread;
-			int cores = System.Environment.ProcessorCount;
+			int cores = Environment.ProcessorCount;
 			int threads = _runSettings.ParallelThreads(cores);
 			int infStart = _runDefinition.InforceStart;
 			int infLast = _runDefinition.InforceLast;
@@ -85,7 +85,7 @@ namespace Delver
 				};
 				// Range takes a start and a count, so the count must match infLast - infStart + 1
 				// for both branches to cover the same IDs.
-				Parallel.ForEach(Enumerable.Range(infStart, infCount), op, new Action<int>(CalculateInforceAndSet));
+				Parallel.ForEach(Enumerable.Range(infStart, infCount), op, CalculateInforceAndSet);
 			}
 			else
 			{

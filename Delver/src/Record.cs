@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Delver
@@ -170,7 +171,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<Record> records)
+		public static Record RecordAvg(List<Record> records)
 		{
 			// The first record decides which overload is used for the whole list; every record
 			// must be the same concrete type, or CastAll throws InvalidCastException. An empty
@@ -220,7 +221,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordScalar<int>> records)
+		public static Record RecordAvg(List<RecordScalar<int>> records)
 		{
 			var head = records[0];
 			// Values are widened to double before averaging, so the result is a
@@ -232,7 +233,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordScalar<double>> records)
+		public static Record RecordAvg(List<RecordScalar<double>> records)
 		{
 			var head = records[0];
 			var avg = System.Linq.Enumerable.Average(records.Select(r => r.Value));
@@ -242,7 +243,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordScalar<string>> records)
+		public static Record RecordAvg(List<RecordScalar<string>> records)
 		{
 			//平均ができないので、最初のものをそのまま返す
 			var head = records[0];
@@ -254,7 +255,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordScalar<bool>> records)
+		public static Record RecordAvg(List<RecordScalar<bool>> records)
 		{
 			//真偽値を実数に変換して平均
 			var head = records[0];
@@ -267,7 +268,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordArray<int>> records)
+		public static Record RecordAvg(List<RecordArray<int>> records)
 		{
 			var head = records[0];
 			// The output length comes from the first record. A later record that is shorter throws
@@ -285,7 +286,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordArray<double>> records)
+		public static Record RecordAvg(List<RecordArray<double>> records)
 		{
 			var head = records[0];
 			var avg = new double[head.Values.Length];
@@ -299,7 +300,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordArray<string>> records)
+		public static Record RecordAvg(List<RecordArray<string>> records)
 		{
 			//平均ができないので、最初のものをそのまま返す
 			var head = records[0];
@@ -310,7 +311,7 @@ namespace Delver
 		/// <summary>平均に変換したRecordを作る</summary>
 		/// <param name="records">入力</param>
 		/// <returns>1つに平均化されたRecord</returns>
-		public static Record RecordAvg(System.Collections.Generic.List<RecordArray<bool>> records)
+		public static Record RecordAvg(List<RecordArray<bool>> records)
 		{
 			//真偽値を実数に変換して平均
 			var head = records[0];
@@ -327,7 +328,7 @@ namespace Delver
 		/// <typeparam name="T">最後の型</typeparam>
 		/// <param name="rs">Record型の配列</param>
 		/// <returns>最後の型の配列</returns>
-		internal static System.Collections.Generic.List<T> CastAll<T>(System.Collections.Generic.List<Record> rs)
+		internal static List<T> CastAll<T>(List<Record> rs)
 		{
 			// Cast throws on the first element that is not T, instead of skipping it.
 			return rs.Cast<T>().ToList();
